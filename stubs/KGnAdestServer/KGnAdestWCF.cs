@@ -20,7 +20,7 @@ namespace KGnAdestServer
         static DataSet Cargar()
         {
             DataSet datos = new DataSet();
-            datos.ReadXml(Path.Combine(Path.GetDirectoryName(typeof(KGnAdestWCF).Assembly.Location), "Datos.xml"));
+            datos.ReadXml(Path.Combine(Path.GetDirectoryName(new Uri(typeof(KGnAdestWCF).Assembly.CodeBase).LocalPath), "Datos.xml"));
             foreach (DataTable tabla in datos.Tables)
             {
                 tabla.PrimaryKey = new[] { tabla.Columns[0] };
