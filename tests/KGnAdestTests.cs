@@ -62,11 +62,11 @@ namespace KGnAdestBD.Tests
             return Leer(paquete).Rows.Cast<DataRow>().Select(f => f[columna].ToString()).ToArray();
         }
 
-        static string Delta(params string[][] filas)
+        static string Delta(params string[] fila)
         {
             DataTable tabla = new DataTable("EMPLEADOS");
             foreach (string columna in new[] { "COD_EMPL", "COD_EMPR", "NOM_EMPL", "CAR_EMPL" }) tabla.Columns.Add(columna);
-            foreach (string[] fila in filas) tabla.Rows.Add(fila);
+            tabla.Rows.Add(fila);
             StringWriter writer = new StringWriter();
             tabla.WriteXml(writer, XmlWriteMode.WriteSchema);
             return writer.ToString();
@@ -135,11 +135,11 @@ namespace KGnAdestBD.Tests
         {
             using (KGnAdest adest = Ingresar())
             {
-                Assert.Equal(DBNull.Value, adest.AS_ApplyUpdates("EMPLEADOS", Delta(new[] { "3001", "03", "Rosa Vega", "Asistente" }), -1, out cuenta, ref propietario));
+                Assert.Equal(DBNull.Value, adest.AS_ApplyUpdates("EMPLEADOS", Delta("3001", "03", "Rosa Vega", "Asistente"), -1, out cuenta, ref propietario));
                 Assert.Equal(0, cuenta);
                 Assert.Equal(new[] { "Rosa Vega" }, Columna(Registros(adest, "COD_EMPL = '3001'"), "NOM_EMPL"));
 
-                object fallas = adest.AS_ApplyUpdates("EMPLEADOS", Delta(new[] { null, "03", "Sin codigo", "" }), -1, out cuenta, ref propietario);
+                object fallas = adest.AS_ApplyUpdates("EMPLEADOS", Delta(null, "03", "Sin codigo", ""), -1, out cuenta, ref propietario);
                 Assert.Equal(1, cuenta);
                 Assert.Contains("COD_EMPL", (string)fallas);
             }
@@ -178,7 +178,7 @@ namespace KGnAdestBD.Tests
         {
             using (KGnAdest adest = Ingresar())
             {
-                adest.AS_ApplyUpdates("EMPLEADOS", Delta(new[] { "9001", "09", "Temporal", "" }), -1, out cuenta, ref propietario);
+                adest.AS_ApplyUpdates("EMPLEADOS", Delta("9001", "09", "Temporal", ""), -1, out cuenta, ref propietario);
                 object parametros = null;
                 adest.AS_Execute("EMPLEADOS", "COD_EMPL = '9001'", ref parametros, ref propietario);
                 Assert.Equal(1, parametros);
