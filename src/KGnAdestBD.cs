@@ -10,7 +10,7 @@ namespace KGnAdestBD
     [Guid("473263D9-A0C7-47AD-8822-F786456BDE31")]
     public interface IKGnAdest
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStServicio);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -36,8 +36,8 @@ namespace KGnAdestBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_Servidor;
+        string g_Servicio;
 
         public KGnAdest()
         {
@@ -538,7 +538,7 @@ namespace KGnAdestBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Servicio);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -546,12 +546,12 @@ namespace KGnAdestBD
         }
         #endregion
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStServicio)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_Servidor = pStServidor;
+            this.g_Servicio = pStServicio;
 
-            com = new ServiceWrapper<ServiceReference.IKGnAdestWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKGnAdestWCF>(pStServidor, pStServicio).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
         {

@@ -7,11 +7,11 @@ namespace KactusDiscovery
     /// </summary>
     public class ServiceWrapper<T>
     {
-        /// <param name="valueA">Application server as host:port</param>
-        /// <param name="valueB">Name of the service</param>
-        public ServiceWrapper(string valueA, string valueB)
+        /// <param name="servidor">Application server as host:port</param>
+        /// <param name="servicio">Name of the service</param>
+        public ServiceWrapper(string servidor, string servicio)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + servidor + "/" + servicio));
             Channel = factory.CreateChannel();
         }
 
