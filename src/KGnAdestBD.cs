@@ -285,7 +285,7 @@ namespace KGnAdestBD
         {
             try
             {
-                g_data_in = (object)p_data_in;
+                g_data_in = p_data_in;
 
                 object[] _pDataIN = (object[])p_data_in;
                 object[] _pDataOUT;
@@ -439,8 +439,7 @@ namespace KGnAdestBD
             try
             {
                 object[] _pDataIN = (object[])pDataIN;
-                int GenerarRMTVal = com.GenerarRMT(_pDataIN);
-                return GenerarRMTVal;
+                return com.GenerarRMT(_pDataIN);
             }
             catch (FaultException ex)
             {
